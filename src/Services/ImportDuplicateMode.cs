@@ -1,0 +1,15 @@
+using System.Text.Json;
+using BartenderHelper.Models;
+using Dalamud.Plugin.Services;
+
+namespace BartenderHelper.Services;
+
+/// <summary>
+/// Chooses how an imported recipe is handled when it matches one that already exists.
+/// </summary>
+public enum ImportDuplicateMode
+{
+    SkipExisting,
+    Overwrite,
+    KeepBoth
+}
