@@ -38,6 +38,8 @@ public static class DrinkPackageService
         foreach (var r in package.Recipes)
         {
             Recipe sanitized = r.Clone();
+            // Clone names the copy "... (Copy)"; the exported recipe keeps its own name.
+            sanitized.Name = r.Name;
             sanitized.TimesServed = 0;
             sanitized.LifetimeTimesServed = 0;
             sanitizedRecipes.Add(sanitized);
@@ -79,7 +81,7 @@ public static class DrinkPackageService
         try
         {
             // Try deserializing as typical DrinkPackage wrapper first
-            var package = JsonSerializer.Deserialize<DrinkPackage>(json, JsonOptions);
+            var package = TryDeserialize<DrinkPackage>(json);
             // Because property names are matched case-insensitively and unknown properties are
             // ignored, a bare recipe object also deserializes as a DrinkPackage, just with no
             // recipes, so it has to be checked for a non-empty recipe list before it is accepted.
@@ -89,7 +91,7 @@ public static class DrinkPackageService
             }
 
             // Fallback 1: Is it an array of Recipes directly?
-            var recipeList = JsonSerializer.Deserialize<List<Recipe>>(json, JsonOptions);
+            var recipeList = TryDeserialize<List<Recipe>>(json);
             if (recipeList != null && recipeList.Count > 0)
             {
                 return new DrinkPackage
@@ -104,7 +106,7 @@ public static class DrinkPackageService
             }
 
             // Fallback 2: Is it a single Recipe JSON directly?
-            var singleRecipe = JsonSerializer.Deserialize<Recipe>(json, JsonOptions);
+            var singleRecipe = TryDeserialize<Recipe>(json);
             if (singleRecipe != null && !string.IsNullOrWhiteSpace(singleRecipe.Name))
             {
                 return new DrinkPackage
@@ -125,6 +127,22 @@ public static class DrinkPackageService
         }
 
         return null;
+    }
+
+    /// <summary>
+    /// Null for JSON that is invalid or not of the form T, so each form in DeserializePackage is
+    /// tried in turn.
+    /// </summary>
+    private static T? TryDeserialize<T>(string json) where T : class
+    {
+        try
+        {
+            return JsonSerializer.Deserialize<T>(json, JsonOptions);
+        }
+        catch (JsonException)
+        {
+            return null;
+        }
     }
 
     public static DrinkPackage? LoadFromFile(string filePath)

@@ -214,9 +214,8 @@ public class MacroExecutor
     {
         if (CurrentRecipe == null || CurrentRecipe.Steps.Count == 0) return;
 
-        // While paused, the delay keeps counting down to zero but the next step is not sent;
-        // Resume does not start it again, so a new StepNext is needed.
-        if (RemainingStepDelay > 0f)
+        // While paused, the delay does not count down, so Resume goes on from where it stood.
+        if (RemainingStepDelay > 0f && !IsPaused)
         {
             // UpdateDelta is real frame time, so the delays follow wall-clock seconds whatever the
             // frame rate.

@@ -6,7 +6,6 @@ using Dalamud.Bindings.ImGui;
 using Dalamud.Interface;
 using Dalamud.Interface.Colors;
 using Dalamud.Interface.Windowing;
-using Dalamud.Interface.Utility.Raii;
 using BartenderHelper.Models;
 using BartenderHelper.Services;
 
@@ -308,14 +307,13 @@ public class MainWindow : Window, IDisposable
             }
         }
 
-        // The category filter ignores case, but the tag filter below needs an exact match from the
-        // list's Contains.
+        // The category and tag filters both ignore case.
         if (selectedCategoryFilter != "All" && !recipe.Category.Equals(selectedCategoryFilter, StringComparison.OrdinalIgnoreCase))
         {
             return false;
         }
 
-        if (selectedTagFilter != "All" && !recipe.Tags.Contains(selectedTagFilter))
+        if (selectedTagFilter != "All" && !recipe.Tags.Contains(selectedTagFilter, StringComparer.OrdinalIgnoreCase))
         {
             return false;
         }
@@ -434,7 +432,11 @@ public class MainWindow : Window, IDisposable
                 if (ImGui.MenuItem("Quick +1 Served"))
                 {
                     recipe.TimesServed++;
-                    // Adds to the lifetime totals and the recipe's count in one step, then saves.
+                    // Counts as a served drink does: the recipe's session and lifetime counts, the
+                    // session and the lifetime totals, then saves.
+                    recipe.LifetimeTimesServed++;
+                    configuration.SessionDrinksServed++;
+                    configuration.SessionGilEarned += recipe.PriceGil;
                     configuration.TotalDrinksServed++;
                     configuration.TotalGilEarned += recipe.PriceGil;
                     configuration.Save();
@@ -476,9 +478,9 @@ public class MainWindow : Window, IDisposable
         ImGui.SameLine(ImGui.GetWindowWidth() - (resetButtonWidth + 16.0f));
         if (ImGui.Button(resetButtonText, new Vector2(resetButtonWidth, 28f)))
         {
-            // Opens by the bare ID. The modal's title uses "###" so its ID is this same string
-            // whatever the visible title says.
-            ImGui.OpenPopup("ConfirmResetSessionModal");
+            // ImGui hashes a "###" label from the "###" on, so the popup is opened by the modal's
+            // full title, as the recipe editor opens its delete modal.
+            ImGui.OpenPopup("Confirm Session Reset###ConfirmResetSessionModal");
         }
 
         DrawConfirmResetModal();

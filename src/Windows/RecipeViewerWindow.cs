@@ -108,7 +108,7 @@ public class RecipeViewerWindow : Window, IDisposable
                 {
                     if (executor.CurrentRecipe != null)
                     {
-                        executor.StartRecipe(executor.CurrentRecipe, isAutomaticMode: true);
+                        executor.StartRecipe(executor.CurrentRecipe, autoMode: true);
                     }
                 }
                 ImGui.PopStyleColor();
@@ -217,11 +217,11 @@ public class RecipeViewerWindow : Window, IDisposable
         float remaining = executor.RemainingStepDelay;
         float fractionCompleted = Math.Clamp(1.0f - (remaining / totalTime), 0f, 1f);
 
-        string label = executor.IsPaused
+        string autoLabel = executor.IsPaused
             ? $"PAUSED — Step {executor.CurrentStepIndex + 1}/{recipe.Steps.Count}"
             : $"Step {executor.CurrentStepIndex + 1}/{recipe.Steps.Count} ({remaining:F1}s remaining)";
 
-        ImGui.ProgressBar(fractionCompleted, new Vector2(-1, barHeight), label);
+        ImGui.ProgressBar(fractionCompleted, new Vector2(-1, barHeight), autoLabel);
     }
 
     private void DrawStepList(Recipe recipe)
