@@ -676,7 +676,7 @@ public static unsafe class ImGui
     {
         Push("table");
         var f = Cur;
-        f.Table = new Table(columns, f.Cursor.X, (GetContentRegionAvail().X) / Math.Max(1, columns));
+        f.Table = new Table(f.Cursor.X, GetContentRegionAvail().X / Math.Max(1, columns));
         return true;
     }
 
@@ -1152,11 +1152,9 @@ public static unsafe class ImGui
         public bool AnySelected { get; set; }
     }
 
-    private sealed class Table(int columns, float startX, float columnWidth)
+    private sealed class Table(float startX, float columnWidth)
     {
         public List<string> Headers { get; } = new();
-
-        public int Columns { get; } = columns;
 
         public float StartX { get; } = startX;
 

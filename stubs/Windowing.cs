@@ -89,8 +89,6 @@ namespace Dalamud.Interface.Windowing
 
         public string? Namespace { get; }
 
-        public IReadOnlyList<Window> Windows => windows;
-
         public void AddWindow(Window window) => windows.Add(window);
 
         public void RemoveAllWindows() => windows.Clear();
