@@ -10,7 +10,6 @@ namespace FFXIVClientStructs.FFXIV.Client.System.String
     public unsafe struct Utf8String
     {
         public byte* StringPtr;
-        public long BufUsed;
 
         /// <summary>A string in native memory holding a copy of the bytes, up to and with their null terminator.</summary>
         public static Utf8String* FromSequence(ReadOnlySpan<byte> sequence)
@@ -18,7 +17,6 @@ namespace FFXIVClientStructs.FFXIV.Client.System.String
             var str = (Utf8String*)NativeMemory.AllocZeroed((nuint)sizeof(Utf8String));
             str->StringPtr = (byte*)NativeMemory.AllocZeroed((nuint)sequence.Length + 1);
             sequence.CopyTo(new Span<byte>(str->StringPtr, sequence.Length));
-            str->BufUsed = sequence.Length;
             return str;
         }
 
@@ -36,7 +34,6 @@ namespace FFXIVClientStructs.FFXIV.Client.System.String
             {
                 NativeMemory.Free(self->StringPtr);
                 self->StringPtr = null;
-                self->BufUsed = 0;
                 if (free) NativeMemory.Free(self);
             }
         }

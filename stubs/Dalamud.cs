@@ -60,21 +60,21 @@ namespace Dalamud.Plugin
             Formatting = Formatting.Indented,
         };
 
+        private readonly string configFile;
+
         public DalamudPluginInterface(string configDirectory, string internalName)
         {
-            ConfigFile = Path.Combine(configDirectory, internalName + ".json");
+            configFile = Path.Combine(configDirectory, internalName + ".json");
         }
-
-        public string ConfigFile { get; }
 
         public UiBuilder UiBuilder { get; } = new();
 
         public IPluginConfiguration? GetPluginConfig()
         {
-            if (!File.Exists(ConfigFile)) return null;
+            if (!File.Exists(configFile)) return null;
             try
             {
-                return JsonConvert.DeserializeObject<IPluginConfiguration>(File.ReadAllText(ConfigFile), Settings);
+                return JsonConvert.DeserializeObject<IPluginConfiguration>(File.ReadAllText(configFile), Settings);
             }
             catch (Exception)
             {
@@ -85,8 +85,8 @@ namespace Dalamud.Plugin
         public void SavePluginConfig(IPluginConfiguration? currentConfig)
         {
             if (currentConfig == null) return;
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile)!);
-            File.WriteAllText(ConfigFile, JsonConvert.SerializeObject(currentConfig, typeof(IPluginConfiguration), Settings));
+            Directory.CreateDirectory(Path.GetDirectoryName(configFile)!);
+            File.WriteAllText(configFile, JsonConvert.SerializeObject(currentConfig, typeof(IPluginConfiguration), Settings));
         }
     }
 }
@@ -238,7 +238,7 @@ namespace Dalamud.Interface
     /// <summary>The host raises Draw each frame, and OpenMainUi or OpenConfigUi for its own buttons.</summary>
     public class UiBuilder
     {
-        public static ImFontPtr IconFont { get; } = new(1);
+        public static ImFontPtr IconFont { get; }
 
         public event Action? Draw;
 

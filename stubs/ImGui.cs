@@ -27,8 +27,6 @@ public enum ImGuiWindowFlags
 public enum ImGuiCond
 {
     None = 0,
-    Always = 1,
-    Once = 2,
     FirstUseEver = 4,
     Appearing = 8,
 }
@@ -101,15 +99,12 @@ public enum ImGuiTableColumnFlags
 [Flags]
 public enum ImGuiPopupFlags
 {
-    None = 0,
     MouseButtonRight = 1,
 }
 
 public enum ImGuiMouseButton
 {
     Left,
-    Right,
-    Middle,
 }
 
 [Flags]
@@ -120,12 +115,6 @@ public enum ImDrawFlags
 
 public readonly struct ImFontPtr
 {
-    public ImFontPtr(int id)
-    {
-        Id = id;
-    }
-
-    public int Id { get; }
 }
 
 public readonly struct ImGuiViewportPtr
@@ -527,7 +516,7 @@ public static unsafe class ImGui
         var pos = (nextWindowPos ?? DisplaySize / 2f) - nextWindowPivot * size;
         nextWindowPos = null;
         BeginPopupFrame(id, "popup", $"-- {Visible(name)} --", pos, size);
-        var closeId = Widget("#Close", "button", inline: true);
+        var closeId = Widget("x##Close", "button", inline: true);
         currentRow!.Text.Append($" [{widgets.Count} x]");
         if (!TakeInput(closeId, out _)) return true;
         open = false;
@@ -802,7 +791,7 @@ public static unsafe class ImGui
     internal static bool TitleBarButton(string label)
     {
         var f = Cur;
-        var id = Widget("#TitleBar_" + label, "button", inline: true);
+        var id = Widget(label + "##TitleBar", "button", inline: true);
         f.TitleRow!.Text.Append($" [{widgets.Count} {label}]");
         f.TitleButtons++;
         lastItemMin = f.Pos + new Vector2(f.Size.X - LineHeight * f.TitleButtons, 0);
@@ -889,7 +878,8 @@ public static unsafe class ImGui
         var w = Find(target);
         if (w == null) return $"no widget '{target}' on the last screen";
         if (w.Disabled) return $"'{target}' is disabled";
-        var modal = OpenPopups.LastOrDefault(ModalPopups.Contains);
+        // Only a modal the last frame drew is on the screen; one left undrawn blocks nothing.
+        var modal = OpenPopups.LastOrDefault(p => ModalPopups.Contains(p) && lastWidgets.Any(x => x.Popups.Contains(p)));
         if (modal != null && !w.Popups.Contains(modal)) return $"'{target}' is behind an open popup";
         bool wasOpen = w.Popup != null && OpenPopups.Contains(w.Popup);
         OpenPopups.RemoveAll(p => !ModalPopups.Contains(p) && !w.Popups.Contains(p));

@@ -84,10 +84,7 @@ namespace Dalamud.Interface.Windowing
 
         public WindowSystem(string? imNamespace = null)
         {
-            Namespace = imNamespace;
         }
-
-        public string? Namespace { get; }
 
         public void AddWindow(Window window) => windows.Add(window);
 

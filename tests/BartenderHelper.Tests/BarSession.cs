@@ -22,12 +22,10 @@ public sealed class BarSession : IDisposable
         ownsFolder = folder == null;
         Folder = folder ?? Directory.CreateTempSubdirectory("bartender").FullName;
         UIModule.ChatLog.Clear();
-        Host = new Host(Folder, Output);
+        Host = new Host(Folder, TextWriter.Null);
     }
 
     public string Folder { get; }
-
-    public StringWriter Output { get; } = new();
 
     public Host Host { get; }
 

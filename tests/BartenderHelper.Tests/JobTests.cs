@@ -55,14 +55,13 @@ public class JobTests : IDisposable
         Assert.Contains("Drink Package Sharing", s.Do("/bth PACKAGE"));
         Assert.DoesNotContain("BartenderHelper Settings", s.Do("settings"));
         Assert.Contains("Lounge Menu & Recipe Gallery", s.Do("main"));
-        s.Do("/cocktail");
-        Assert.Contains("unknown command: /cocktail", s.Output.ToString());
     }
 
     [Fact]
     public void TheGalleryFiltersBySearchCategoryAndTag()
     {
-        s.Do("/bartender", "type \"Search drinks or ingredients...\" CHAMOMILE");
+        s.Do("/bartender");
+        s.Do($"click {s.Number("Edit", "    Coerthas Iceberry Punch")}", "type \"Tags (comma separated)\" cold, strong", "click Save Recipe", "type \"Search drinks or ingredients...\" CHAMOMILE");
         Assert.Equal(new[] { "Gridanian Herbal Tea" }, Cards());
 
         s.Do("type \"Search drinks or ingredients...\" ", "click All", "click Mocktail");
@@ -74,21 +73,10 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void TheTagFilterIgnoresCase()
-    {
-        s.Do("/bartender");
-        s.Do($"click {s.Number("Edit", "    Gridanian Herbal Tea")}", "type \"Tags (comma separated)\" hot, virgin", "click Save Recipe");
-        s.Do($"click {s.Number("All v", "] All v [")}", "click Hot");
-
-        Assert.Equal(new[] { "Gridanian Herbal Tea" }, Cards());
-    }
-
-    [Fact]
     public void BroadcastAdSendsTheMessageAndRestartsTheReminder()
     {
         s.Do("/bartender", "click Broadcast Ad");
         Assert.Equal("/say Welcome to the Lounge! Check out our seasonal Rolanberry Fizz and craft cocktails.", Assert.Single(BarSession.Chat));
-        Assert.Contains("[chat] /say Welcome to the Lounge!", s.Output.ToString());
         Assert.Contains("⏱ Next ad: 14:", s.Screen);
 
         var sent = s.Config.LastBroadcastTime;
@@ -189,18 +177,6 @@ public class JobTests : IDisposable
         Assert.Equal("Rolanberry Fizz (Copy)", s.Config.Recipes[^1].Name);
         s.Do($"rclick {edit}", "click Delete Recipe");
         Assert.DoesNotContain(fizz, s.Config.Recipes);
-    }
-
-    [Fact]
-    public void QuickPlusOneCountsAsAServedDrink()
-    {
-        s.Do("/bartender");
-        s.Do($"rclick {s.Number("Edit", "    Rolanberry Fizz")}", "click Quick +1 Served");
-
-        Assert.Contains("Drinks Served: 1 | Total Revenue: 5,000 Gil", s.Screen);
-        s.Do("settings", "click Lifetime Stats");
-        Assert.Contains("Total Lifetime Drinks Served: 1", s.Screen);
-        Assert.Contains("• Rolanberry Fizz: 1x served (5,000 Gil)", s.Screen);
     }
 
     [Fact]

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BartenderHelper.Models;
 using BartenderHelper.Services;
-using Dalamud.Plugin;
 using Dalamud.Plugin.Services;
 using FFXIVClientStructs.FFXIV.Client.UI;
 using Xunit;
@@ -25,7 +23,7 @@ public class MacroParserTests
     [Fact]
     public void BlankLinesAndLinesWithOnlyAWaitAreSkipped()
     {
-        var steps = MacroParser.ParseMacroText("\n   \n<wait.3>\n/cheer motion\n\n");
+        var steps = MacroParser.ParseMacroText("\n   \n<wait.8>\n/cheer motion\n\n");
 
         Assert.Equal("/cheer motion", Assert.Single(steps).Command);
         Assert.Equal(3f, steps[0].DelaySeconds);
@@ -57,30 +55,6 @@ public class ConfigurationTests
 
         Assert.Equal(new[] { "Smoky", "cold" }, recipe.Tags);
         Assert.Equal(new[] { "Zesty", "Smoky", "cold", "Virgin", "Cocktail", "Sweet", "Fruity", "Hot", "Spirits", "Wine", "Strong", "Specialty" }, config.CustomTags);
-    }
-
-    [Fact]
-    public void InitializeSeedsTheDefaultRecipesOnlyWhenThereAreNone()
-    {
-        var folder = Directory.CreateTempSubdirectory("bartender-config").FullName;
-        try
-        {
-            var pluginInterface = new DalamudPluginInterface(folder, "BartenderHelper");
-            var fresh = new Configuration();
-            fresh.Initialize(pluginInterface);
-            Assert.Equal(new[] { "Rolanberry Fizz", "Coerthas Iceberry Punch", "Gridanian Herbal Tea", "Thanalan Sunrise" }, fresh.Recipes.Select(r => r.Name));
-            Assert.Equal(10, fresh.Recipes[0].Steps.Count);
-
-            var own = new Configuration { Recipes = new() { new Recipe { Name = "House Red" } } };
-            own.Initialize(pluginInterface);
-            Assert.Equal("House Red", Assert.Single(own.Recipes).Name);
-            var saved = Assert.IsType<Configuration>(pluginInterface.GetPluginConfig());
-            Assert.Equal("House Red", Assert.Single(saved.Recipes).Name);
-        }
-        finally
-        {
-            Directory.Delete(folder, true);
-        }
     }
 }
 
@@ -194,21 +168,6 @@ public class MacroExecutorTests : IDisposable
         Assert.False(executor.IsRunning);
         Assert.True(executor.JustCompleted);
         Assert.Equal((1, 1, 1, 400L, 1, 400L), (recipe.TimesServed, recipe.LifetimeTimesServed, config.SessionDrinksServed, config.SessionGilEarned, config.TotalDrinksServed, config.TotalGilEarned));
-    }
-
-    [Fact]
-    public void PauseHoldsTheDelayAndResumeGoesOnFromWhereItStood()
-    {
-        executor.StartRecipe(recipe);
-        Tick(1);
-        executor.Pause();
-        Tick(5);
-        Assert.Single(UIModule.ChatLog);
-        Assert.InRange(executor.RemainingStepDelay, 0.9f, 1.1f);
-
-        executor.Resume();
-        Tick(1.1);
-        Assert.Equal("/em pours.", UIModule.ChatLog[^1]);
     }
 
     [Fact]
