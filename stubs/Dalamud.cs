@@ -128,6 +128,7 @@ namespace Dalamud.Plugin.Services
 
     public interface IPluginLog
     {
+        void Error(Exception? exception, string messageTemplate);
     }
 
     public interface ITextureProvider
@@ -177,8 +178,10 @@ namespace Dalamud.Plugin.Services
         }
     }
 
+    /// <summary>Writes each entry to the standard error stream, as the host's log console shows it.</summary>
     public class PluginLog : IPluginLog
     {
+        public void Error(Exception? exception, string messageTemplate) => Console.Error.WriteLine($"[log] error: {messageTemplate} {exception?.Message}");
     }
 
     /// <summary>

@@ -2,9 +2,10 @@
 // frame it collects what a player would see as a text screen (windows, numbered widgets, images,
 // draw-list shapes, popups) and lays items out in a simple fixed model (one row = one line high,
 // fixed character width), so every position the plugin reads can be hit again with the mouse. The
-// host feeds input between frames through ImGuiHost. Colours are packed 0xRRGGBBAA, as the
-// plugin's recipes store them.
+// host feeds input between frames through ImGuiHost. Colours are packed as ImGui packs them,
+// 0xAABBGGRR (red in the low byte); colour fields and draw-list shapes show them as #RRGGBBAA.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -94,6 +95,13 @@ public enum ImGuiTableColumnFlags
     None = 0,
     DefaultSort = 1 << 1,
     WidthStretch = 1 << 3,
+    WidthFixed = 1 << 4,
+}
+
+[Flags]
+public enum ImGuiHoveredFlags
+{
+    RootAndChildWindows = 3,
 }
 
 [Flags]
@@ -230,6 +238,9 @@ public static unsafe class ImGui
     private static bool deliveredThisFrame;
     private static bool pendingMouseClick;
     private static Vector2 mousePos = new(-1, -1);
+    // Windows and popups in the order drawn, this frame's and the last one's; a modal covers the screen.
+    private static List<(string Root, bool Popup, Vector2 Min, Vector2 Max)> layers = new();
+    private static List<(string Root, bool Popup, Vector2 Min, Vector2 Max)> lastLayers = new();
     internal static string ClipboardText = string.Empty;
 
     // One frame's state.
@@ -307,12 +318,12 @@ public static unsafe class ImGui
     public static uint ColorConvertFloat4ToU32(Vector4 color)
     {
         static uint Channel(float v) => (uint)Math.Clamp(MathF.Round(v * 255f), 0f, 255f);
-        return (Channel(color.X) << 24) | (Channel(color.Y) << 16) | (Channel(color.Z) << 8) | Channel(color.W);
+        return (Channel(color.W) << 24) | (Channel(color.Z) << 16) | (Channel(color.Y) << 8) | Channel(color.X);
     }
 
     public static Vector4 ColorConvertU32ToFloat4(uint color)
     {
-        return new Vector4((color >> 24) & 0xFF, (color >> 16) & 0xFF, (color >> 8) & 0xFF, color & 0xFF) / 255f;
+        return new Vector4(color & 0xFF, (color >> 8) & 0xFF, (color >> 16) & 0xFF, (color >> 24) & 0xFF) / 255f;
     }
 
     public static void SetClipboardText(string text) => ClipboardText = text;
@@ -479,8 +490,8 @@ public static unsafe class ImGui
         var id = Widget(label, "field");
         var hex = TakeInput(id, out var typed) ? typed!.TrimStart('#') : string.Empty;
         bool changed = uint.TryParse(hex.Length == 6 ? hex + "FF" : hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var packed);
-        if (changed) color = ColorConvertU32ToFloat4(packed);
-        AddField(label, null, $"#{ColorConvertFloat4ToU32(color):X8}");
+        if (changed) color = ColorConvertU32ToFloat4(BinaryPrimitives.ReverseEndianness(packed));
+        AddField(label, null, $"#{BinaryPrimitives.ReverseEndianness(ColorConvertFloat4ToU32(color)):X8}");
         return changed;
     }
 
@@ -555,7 +566,7 @@ public static unsafe class ImGui
             size.Y > 0f ? size.Y : Math.Max(1f, avail.Y + size.Y));
         var parent = Cur;
         parent.Join = false;
-        Frames.Push(new Frame(GetCursorScreenPos(), childSize, parent.Depth + 1, Padding));
+        Frames.Push(new Frame(GetCursorScreenPos(), childSize, parent.Depth + 1, Padding) { Root = parent.Root });
         IdStack.Add(strId);
         currentRow = null;
         return true;
@@ -713,6 +724,10 @@ public static unsafe class ImGui
 
     public static bool IsMouseHoveringRect(Vector2 min, Vector2 max) => Inside(mousePos, min, max);
 
+    /// <summary>True when the current window is the one on top at the mouse, popups being above all windows.</summary>
+    public static bool IsWindowHovered(ImGuiHoveredFlags flags) =>
+        lastLayers.Where(l => Inside(mousePos, l.Min, l.Max)).OrderBy(l => l.Popup).LastOrDefault().Root is { } root && root == Cur.Root;
+
     public static bool IsMouseClicked(ImGuiMouseButton button) => button == ImGuiMouseButton.Left && mouseClicked;
 
     public static ImDrawListPtr GetWindowDrawList() => default;
@@ -771,8 +786,9 @@ public static unsafe class ImGui
         var id = IdPart(name);
         if (!WindowOrder.Contains(id)) WindowOrder.Add(id);
         int place = WindowOrder.IndexOf(id);
-        var frame = new Frame(new Vector2(20 + 30 * place, 20 + 30 * place), size, 0, Padding);
+        var frame = new Frame(new Vector2(20 + 30 * place, 20 + 30 * place), size, 0, Padding) { Root = id };
         frame.Cursor.Y += LineHeight;
+        layers.Add((id, false, frame.Pos, frame.Pos + size));
         Frames.Push(frame);
         IdStack.Add(id);
         Rows.Add(new Row(-1, string.Empty));
@@ -802,7 +818,7 @@ public static unsafe class ImGui
     internal static void Shape(string kind, uint? color, params Vector2[] points)
     {
         var where = string.Join(" ", points.Select(p => $"({MathF.Round(p.X)},{MathF.Round(p.Y)})"));
-        Note(color is { } c ? $"{kind} {where} #{c:X8}" : $"{kind} {where}");
+        Note(color is { } c ? $"{kind} {where} #{BinaryPrimitives.ReverseEndianness(c):X8}" : $"{kind} {where}");
     }
 
     internal static void ResetAll()
@@ -817,6 +833,7 @@ public static unsafe class ImGui
         payloadSet = pendingMouseClick = false;
         mousePos = new Vector2(-1, -1);
         ClipboardText = string.Empty;
+        layers.Clear();
         NewFrame();
     }
 
@@ -838,6 +855,7 @@ public static unsafe class ImGui
         mouseClicked = pendingMouseClick;
         pendingMouseClick = false;
         deliveredThisFrame = false;
+        (lastLayers, layers) = (layers, new());
         frameNumber++;
         Frames.Push(new Frame(Vector2.Zero, DisplaySize, -1, 0f));
     }
@@ -1020,7 +1038,9 @@ public static unsafe class ImGui
     {
         Push(stack);
         DrawnPopups.Push(id);
-        var frame = new Frame(pos, size, Cur.Depth + 1, Padding);
+        var frame = new Frame(pos, size, Cur.Depth + 1, Padding) { Root = id };
+        bool modal = ModalPopups.Contains(id);
+        layers.Add((id, true, modal ? Vector2.Zero : pos, modal ? DisplaySize : pos + size));
         Frames.Push(frame);
         IdStack.Add(id);
         currentRow = title == null ? null : NewRow(title);
@@ -1181,6 +1201,7 @@ public static unsafe class ImGui
         public float ColumnsMaxY;
         public float FirstColumnWidth;
         public int TitleButtons;
+        public string? Root;
         public Row? TitleRow;
         public Table? Table;
         public readonly Stack<Group> Groups = new();

@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Numerics;
 using Dalamud.Plugin.Services;
 using Dalamud.Bindings.ImGui;
@@ -108,11 +109,12 @@ public class DrinkIconRenderer
     private void DrawProceduralGlassIcon(Recipe recipe, Vector2 pos, Vector2 size, ImDrawListPtr drawList)
     {
         // A stored colour of zero means unset and is replaced by a default, which means fully
-        // transparent black can never be chosen as a colour.
-        uint bgColor = recipe.BgColorRgba != 0 ? recipe.BgColorRgba : 0xFFFFFFFF;
-        uint borderColor = recipe.BgBorderColorRgba != 0 ? recipe.BgBorderColorRgba : 0xB3B3C0FF;
+        // transparent black can never be chosen as a colour. Recipes store 0xRRGGBBAA and ImGui
+        // takes 0xAABBGGRR, so the bytes are reversed.
+        uint bgColor = BinaryPrimitives.ReverseEndianness(recipe.BgColorRgba != 0 ? recipe.BgColorRgba : 0xFFFFFFFF);
+        uint borderColor = BinaryPrimitives.ReverseEndianness(recipe.BgBorderColorRgba != 0 ? recipe.BgBorderColorRgba : 0xB3B3C0FF);
         uint outlineColor = ImGui.ColorConvertFloat4ToU32(new Vector4(0.15f, 0.15f, 0.2f, 1.0f));
-        uint liquidColor = recipe.LiquidColorRgba != 0 ? recipe.LiquidColorRgba : 0xE63946FF;
+        uint liquidColor = BinaryPrimitives.ReverseEndianness(recipe.LiquidColorRgba != 0 ? recipe.LiquidColorRgba : 0xE63946FF);
 
         // Background rounded panel
         drawList.AddRectFilled(pos, pos + size, bgColor, 4f);

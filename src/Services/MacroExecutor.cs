@@ -79,8 +79,11 @@ public class MacroExecutor
             {
                 ChatSender.SendMessage(step.Command);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A step that did not go out starts no timer and counts no drink.
+                Plugin.Log.Error(ex, "A recipe step could not be sent to chat.");
+                return;
             }
         }
 
@@ -202,8 +205,12 @@ public class MacroExecutor
             {
                 ChatSender.SendMessage(step.Command);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A step that did not go out stops the run, so the drink is not counted served.
+                Plugin.Log.Error(ex, "A recipe step could not be sent to chat.");
+                Stop();
+                return;
             }
         }
 

@@ -167,8 +167,9 @@ public class MainWindow : Window, IDisposable
             configuration.LastBroadcastTime = DateTime.Now;
             configuration.Save();
         }
-        catch
+        catch (Exception ex)
         {
+            Plugin.Log.Error(ex, "The announcement could not be sent to chat.");
         }
     }
 
@@ -220,10 +221,11 @@ public class MainWindow : Window, IDisposable
 
         // Right-aligned buttons
         float buttonsWidth = 270f;
+        ImGui.SameLine();
         float startX = ImGui.GetCursorPosX();
         float windowWidth = ImGui.GetWindowWidth();
-        // Places the 270 px button group 16 px from the right edge. It is clamped to the current
-        // cursor so the buttons never overlap the filters in a narrow window.
+        // Places the 270 px button group 16 px from the right edge. It is clamped to the cursor
+        // just after the tag filter, so the buttons never overlap the filters in a narrow window.
         float rightAlignedStartX = windowWidth - buttonsWidth - 16f;
 
         ImGui.SameLine(Math.Max(startX, rightAlignedStartX));

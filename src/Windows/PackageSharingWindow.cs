@@ -209,11 +209,11 @@ public class PackageSharingWindow : Window, IDisposable
         {
             if (ImGui.BeginTable("ExportRecipeTable", 5, ImGuiTableFlags.Borders | ImGuiTableFlags.RowBg | ImGuiTableFlags.Resizable))
             {
-                ImGui.TableSetupColumn("Export", ImGuiTableColumnFlags.WidthStretch, 40f);
+                ImGui.TableSetupColumn("Export", ImGuiTableColumnFlags.WidthFixed, 40f);
                 ImGui.TableSetupColumn("Drink Name", ImGuiTableColumnFlags.DefaultSort, 2f);
-                ImGui.TableSetupColumn("Category", ImGuiTableColumnFlags.WidthStretch, 90f);
+                ImGui.TableSetupColumn("Category", ImGuiTableColumnFlags.WidthFixed, 90f);
                 ImGui.TableSetupColumn("Tags", ImGuiTableColumnFlags.DefaultSort, 1.5f);
-                ImGui.TableSetupColumn("Steps", ImGuiTableColumnFlags.WidthStretch, 50f);
+                ImGui.TableSetupColumn("Steps", ImGuiTableColumnFlags.WidthFixed, 50f);
                 ImGui.TableHeadersRow();
 
                 for (int i = 0; i < configuration.Recipes.Count; i++)
@@ -509,10 +509,10 @@ public class PackageSharingWindow : Window, IDisposable
         {
             if (ImGui.BeginTable("ImportRecipeTable", 5, ImGuiTableFlags.Borders | ImGuiTableFlags.RowBg | ImGuiTableFlags.Resizable))
             {
-                ImGui.TableSetupColumn("Import", ImGuiTableColumnFlags.WidthStretch, 40f);
+                ImGui.TableSetupColumn("Import", ImGuiTableColumnFlags.WidthFixed, 40f);
                 ImGui.TableSetupColumn("Drink Name", ImGuiTableColumnFlags.DefaultSort, 2f);
-                ImGui.TableSetupColumn("Status", ImGuiTableColumnFlags.WidthStretch, 110f);
-                ImGui.TableSetupColumn("Category", ImGuiTableColumnFlags.WidthStretch, 90f);
+                ImGui.TableSetupColumn("Status", ImGuiTableColumnFlags.WidthFixed, 110f);
+                ImGui.TableSetupColumn("Category", ImGuiTableColumnFlags.WidthFixed, 90f);
                 ImGui.TableSetupColumn("Tags", ImGuiTableColumnFlags.DefaultSort, 1.5f);
                 ImGui.TableHeadersRow();
 

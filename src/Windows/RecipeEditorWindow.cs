@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
@@ -125,12 +126,12 @@ public class RecipeEditorWindow : Window, IDisposable
             ImGui.EndCombo();
         }
 
-        // The tag list is rebuilt from the text on every edit. Empty pieces between commas are
-        // dropped, but pieces that are only spaces stay as empty strings after Trim.
+        // The tag list is rebuilt from the text on every edit. Pieces between commas are trimmed,
+        // and empty ones are dropped.
         if (ImGui.InputText("Tags (comma separated)", ref tagInput, 200))
         {
             currentRecipe.Tags.Clear();
-            foreach (var t in tagInput.Split(',', StringSplitOptions.RemoveEmptyEntries))
+            foreach (var t in tagInput.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
                 currentRecipe.Tags.Add(t.Trim());
         }
 
@@ -179,19 +180,20 @@ public class RecipeEditorWindow : Window, IDisposable
                 ImGui.EndCombo();
             }
 
-            var liquidCol = ImGui.ColorConvertU32ToFloat4(currentRecipe.LiquidColorRgba);
+            // Recipes store 0xRRGGBBAA and ImGui packs 0xAABBGGRR, so the bytes are reversed both ways.
+            var liquidCol = ImGui.ColorConvertU32ToFloat4(BinaryPrimitives.ReverseEndianness(currentRecipe.LiquidColorRgba));
             if (ImGui.ColorEdit4("Liquid Color", ref liquidCol, ImGuiColorEditFlags.AlphaBar | ImGuiColorEditFlags.NoInputs))
-                currentRecipe.LiquidColorRgba = ImGui.ColorConvertFloat4ToU32(liquidCol);
+                currentRecipe.LiquidColorRgba = BinaryPrimitives.ReverseEndianness(ImGui.ColorConvertFloat4ToU32(liquidCol));
 
             // A stored value of 0 means unset and shows opaque white. Picking fully transparent
             // black would store 0 and display as the default again.
-            var bgCol = ImGui.ColorConvertU32ToFloat4(currentRecipe.BgColorRgba != 0 ? currentRecipe.BgColorRgba : 0xFFFFFFFF);
+            var bgCol = ImGui.ColorConvertU32ToFloat4(BinaryPrimitives.ReverseEndianness(currentRecipe.BgColorRgba != 0 ? currentRecipe.BgColorRgba : 0xFFFFFFFF));
             if (ImGui.ColorEdit4("Background Color", ref bgCol, ImGuiColorEditFlags.AlphaBar | ImGuiColorEditFlags.NoInputs))
-                currentRecipe.BgColorRgba = ImGui.ColorConvertFloat4ToU32(bgCol);
+                currentRecipe.BgColorRgba = BinaryPrimitives.ReverseEndianness(ImGui.ColorConvertFloat4ToU32(bgCol));
 
-            var borderCol = ImGui.ColorConvertU32ToFloat4(currentRecipe.BgBorderColorRgba != 0 ? currentRecipe.BgBorderColorRgba : 0xB3B3C0FFu);
+            var borderCol = ImGui.ColorConvertU32ToFloat4(BinaryPrimitives.ReverseEndianness(currentRecipe.BgBorderColorRgba != 0 ? currentRecipe.BgBorderColorRgba : 0xB3B3C0FFu));
             if (ImGui.ColorEdit4("Border Color", ref borderCol, ImGuiColorEditFlags.AlphaBar | ImGuiColorEditFlags.NoInputs))
-                currentRecipe.BgBorderColorRgba = ImGui.ColorConvertFloat4ToU32(borderCol);
+                currentRecipe.BgBorderColorRgba = BinaryPrimitives.ReverseEndianness(ImGui.ColorConvertFloat4ToU32(borderCol));
         }
 
         ImGui.SetNextItemWidth(220);
@@ -564,9 +566,9 @@ public class RecipeEditorWindow : Window, IDisposable
         Vector2 min = centerPos - size / 2.0f;
         Vector2 max = centerPos + size / 2.0f;
 
-        // Hover and click are tested against the raw rectangle and not an ImGui item. A click
-        // therefore registers even when another window covers this spot.
-        bool isHovered = ImGui.IsMouseHoveringRect(min, max);
+        // Hover and click are tested against the raw rectangle and not an ImGui item, so only
+        // while no other window or popup covers this window at the mouse.
+        bool isHovered = ImGui.IsWindowHovered(ImGuiHoveredFlags.RootAndChildWindows) && ImGui.IsMouseHoveringRect(min, max);
         bool isClicked = isHovered && ImGui.IsMouseClicked(ImGuiMouseButton.Left);
 
         uint normalColor = ImGui.ColorConvertFloat4ToU32(new Vector4(0.20f, 0.20f, 0.25f, 1.0f));
