@@ -18,7 +18,7 @@ public class ChatSender
 
         var payload = Utf8String.FromSequence(MemoryHelper.NullTerminate(message));
 
-        uiModule->ProcessChatBoxEntry(payload, (IntPtr)0, false);
+        uiModule->ProcessChatBoxEntry(payload, IntPtr.Zero, false);
 
         payload->Dtor(true);
     }

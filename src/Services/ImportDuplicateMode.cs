@@ -1,7 +1,3 @@
-using System.Text.Json;
-using BartenderHelper.Models;
-using Dalamud.Plugin.Services;
-
 namespace BartenderHelper.Services;
 
 /// <summary>
