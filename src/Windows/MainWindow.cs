@@ -68,7 +68,7 @@ public class MainWindow : Window, IDisposable
     {
         // Applied for the whole Draw and undone when the scope is disposed, so every section below
         // shares the selected theme.
-        using var themeScope = Services.ThemeApplier.PushTheme(configuration.SelectedTheme);
+        using var themeScope = ThemeApplier.PushTheme(configuration.SelectedTheme);
 
         DrawAnnouncementBar();
         ImGui.Separator();
@@ -162,7 +162,7 @@ public class MainWindow : Window, IDisposable
         string chatCommand = configuration.AnnouncementChannel + " " + configuration.AnnouncementMessage;
         try
         {
-            Services.ChatSender.SendMessage(chatCommand);
+            ChatSender.SendMessage(chatCommand);
             configuration.LastBroadcastTime = DateTime.Now;
             configuration.Save();
         }
@@ -210,7 +210,7 @@ public class MainWindow : Window, IDisposable
 
             foreach (string tag in configuration.CustomTags)
             {
-                if (ImGui.Selectable($"{tag}", selectedTagFilter == tag))
+                if (ImGui.Selectable(tag, selectedTagFilter == tag))
                 {
                     selectedTagFilter = tag;
                 }
@@ -322,7 +322,7 @@ public class MainWindow : Window, IDisposable
         return true;
     }
 
-    private void DrawDrinkCard(Recipe recipe, int index, float fixedCardWidth)
+    private void DrawDrinkCard(Recipe recipe, int index, float cardWidth)
     {
         // Uses the recipe Id as the ID scope, so the cards' identically named View and Edit
         // buttons don't collide.
@@ -331,7 +331,6 @@ public class MainWindow : Window, IDisposable
         ImGui.PushStyleVar(ImGuiStyleVar.ChildRounding, 6.0f);
         ImGui.PushStyleVar(ImGuiStyleVar.WindowPadding, new Vector2(8, 8));
 
-        float cardWidth = fixedCardWidth;
         float cardHeight = 265f;
         string categoryText = recipe.Tags != null && recipe.Tags.Count > 0 ? string.Join(" ", recipe.Tags.Select(t => $"#{t}")) : string.Empty;
 

@@ -94,7 +94,7 @@ public class PackageSharingWindow : Window, IDisposable
     public override void Draw()
     {
         // The using declaration pops the theme when Draw returns, whichever tab was drawn.
-        using var theme = Services.ThemeApplier.PushTheme(configuration.SelectedTheme);
+        using var theme = ThemeApplier.PushTheme(configuration.SelectedTheme);
 
         ImGui.TextColored(ImGuiColors.DalamudOrange, "Drink Package Manager");
         ImGui.SameLine();

@@ -149,9 +149,9 @@ public class RecipeEditorWindow : Window, IDisposable
 
         ImGui.BeginGroup();
         var mode = currentRecipe.IconMode;
-        if (ImGui.RadioButton($"FFXIV Game Icon", ref mode, 0)) currentRecipe.IconMode = 0;
+        if (ImGui.RadioButton("FFXIV Game Icon", ref mode, 0)) currentRecipe.IconMode = 0;
         ImGui.SameLine();
-        if (ImGui.RadioButton($"Custom Icon", ref mode, 1)) currentRecipe.IconMode = 1;
+        if (ImGui.RadioButton("Custom Icon", ref mode, 1)) currentRecipe.IconMode = 1;
 
         if (currentRecipe.IconMode == 0)
         {
@@ -305,8 +305,7 @@ public class RecipeEditorWindow : Window, IDisposable
                         ImGui.PushStyleColor(ImGuiCol.ButtonHovered, new Vector4(0.35f, 0.35f, 0.45f, 1.0f));
                         ImGui.PushStyleColor(ImGuiCol.ButtonActive, new Vector4(0.40f, 0.40f, 0.52f, 1.0f));
                     }
-                    string handleText = $"Step #{i + 1}";
-                    ImGui.Button($"{handleText}##Handle_{i}", new Vector2(handleWidth, 54.0f));
+                    ImGui.Button($"Step #{i + 1}##Handle_{i}", new Vector2(handleWidth, btnHandleHeight));
                     ImGui.PopStyleColor(3);
 
                     if (ImGui.IsItemHovered())
@@ -373,7 +372,7 @@ public class RecipeEditorWindow : Window, IDisposable
                     // 4. Delete
                     ImGui.SameLine(0, 10);
                     ImGui.PushStyleColor(ImGuiCol.Button, new Vector4(0.6f, 0.2f, 0.2f, 1.0f));
-                    if (ImGui.Button($"Delete##Del_{i}", new Vector2(deleteWidth, 54.0f)))
+                    if (ImGui.Button($"Delete##Del_{i}", new Vector2(deleteWidth, btnHandleHeight)))
                     {
                         // Removing shifts every later index, so the loop stops here for this
                         // frame. The child, style colour and ID pushed for this row must be closed
@@ -580,7 +579,7 @@ public class RecipeEditorWindow : Window, IDisposable
         drawList.AddRectFilled(min, max, btnColor, 6.0f);
         drawList.AddRect(min, max, borderColor, 6.0f, ImDrawFlags.None, 1.2f);
 
-        ImGui.PushFont(Dalamud.Interface.UiBuilder.IconFont);
+        ImGui.PushFont(UiBuilder.IconFont);
         Vector2 iconSize = ImGui.CalcTextSize(iconString);
         float iconFontSize = ImGui.GetFontSize();
         ImGui.PopFont();
@@ -588,7 +587,7 @@ public class RecipeEditorWindow : Window, IDisposable
         // The icon size is measured with the icon font pushed, and then centred inside the 38x26
         // box. For example, a 14x14 glyph is placed 12px in and 6px down from min.
         Vector2 iconPos = new Vector2(min.X + (size.X - iconSize.X) / 2.0f, min.Y + (size.Y - iconSize.Y) / 2.0f);
-        drawList.AddText(Dalamud.Interface.UiBuilder.IconFont, iconFontSize, iconPos, iconColor, iconString);
+        drawList.AddText(UiBuilder.IconFont, iconFontSize, iconPos, iconColor, iconString);
 
         if (isHovered && !string.IsNullOrEmpty(tooltipText))
             ImGui.SetTooltip(tooltipText);

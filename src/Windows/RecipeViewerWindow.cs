@@ -66,8 +66,7 @@ public class RecipeViewerWindow : Window, IDisposable
         iconRenderer.DrawDrinkIcon(recipe, new Vector2(64, 64));
         ImGui.SameLine();
         ImGui.BeginGroup();
-        var accentColor = ImGuiColors.DalamudOrange;
-        ImGui.TextColored(accentColor, recipe.Name);
+        ImGui.TextColored(ImGuiColors.DalamudOrange, recipe.Name);
         ImGui.TextDisabled($"({recipe.Category}) — Price: {recipe.PriceGil:N0} Gil");
         ImGui.EndGroup();
 
@@ -257,8 +256,7 @@ public class RecipeViewerWindow : Window, IDisposable
                 // running current step, then steps up to the current index count as done.
                 if (i == executor.CurrentStepIndex && executor.RemainingStepDelay > 0.0f)
                 {
-                    var activeColor = ImGuiColors.DalamudYellow;
-                    ImGui.TextColored(activeColor, $"> #{i + 1}: {step.Command}");
+                    ImGui.TextColored(ImGuiColors.DalamudYellow, $"> #{i + 1}: {step.Command}");
                     ImGui.SameLine(0, 8);
 
                     ImGui.PushStyleColor(ImGuiCol.Button, new Vector4(0.75f, 0.45f, 0.1f, 1.0f));
@@ -271,13 +269,11 @@ public class RecipeViewerWindow : Window, IDisposable
                 }
                 else if (i == executor.CurrentStepIndex && executor.IsRunning)
                 {
-                    var activeColor = ImGuiColors.DalamudYellow;
-                    ImGui.TextColored(activeColor, $"> #{i + 1}: {step.Command} (Wait: {effectiveDelay:F1}s)");
+                    ImGui.TextColored(ImGuiColors.DalamudYellow, $"> #{i + 1}: {step.Command} (Wait: {effectiveDelay:F1}s)");
                 }
                 else if (i <= executor.CurrentStepIndex && executor.CurrentStepIndex >= 0)
                 {
-                    var doneColor = ImGuiColors.HealerGreen;
-                    ImGui.TextColored(doneColor, $"[Done] #{i + 1}: {step.Command}");
+                    ImGui.TextColored(ImGuiColors.HealerGreen, $"[Done] #{i + 1}: {step.Command}");
                 }
                 else
                 {
