@@ -393,14 +393,14 @@ public class DrinkIconRenderer
                     drawList.AddLine(new Vector2(leftX, meniscusY), new Vector2(rightX, meniscusY), outlineColor, 1.5f);
 
                     // Two small square outlines inside the liquid
-                    float triSize = size.X * 0.1f;
+                    float squareSize = size.X * 0.1f;
                     // The two small squares are offset diagonally from each other, one left of
                     // centre and one right of centre.
-                    drawList.AddRect(new Vector2(cx - triSize * 0.9f, liquidY + 4f), new Vector2(cx + triSize * 0.1f, liquidY + 4f + triSize), outlineColor, 1f);
-                    drawList.AddRect(new Vector2(cx - triSize * 0.1f, liquidY + 4f + triSize + 3f), new Vector2(cx + triSize * 0.9f, liquidY + 4f + triSize * 2 + 3f), outlineColor, 1f);
+                    drawList.AddRect(new Vector2(cx - squareSize * 0.9f, liquidY + 4f), new Vector2(cx + squareSize * 0.1f, liquidY + 4f + squareSize), outlineColor, 1f);
+                    drawList.AddRect(new Vector2(cx - squareSize * 0.1f, liquidY + 4f + squareSize + 3f), new Vector2(cx + squareSize * 0.9f, liquidY + 4f + squareSize * 2 + 3f), outlineColor, 1f);
 
                     // Straw line
-                    drawList.AddLine(new Vector2(rightX - 4f, topY - size.Y * 0.06f), new Vector2(leftX + halfW * 0.8f, liquidY + triSize * 2.2f), outlineColor, 1.5f);
+                    drawList.AddLine(new Vector2(rightX - 4f, topY - size.Y * 0.06f), new Vector2(leftX + halfW * 0.8f, liquidY + squareSize * 2.2f), outlineColor, 1.5f);
                     break;
                 }
         }

@@ -100,9 +100,9 @@ public class MainWindow : Window, IDisposable
         float lines = Math.Max(1f, (float)Math.Ceiling(msgSize.X / Math.Max(1f, textWidth)));
         // Each line gets its height plus 2 px, and 38 px covers the title row and padding. The bar
         // never drops below 75 px, so the timer and button column always fits.
-        float menuBoxHeight = Math.Max(75f, lines * (msgSize.Y + 2f) + 38f);
+        float announcementBarHeight = Math.Max(75f, lines * (msgSize.Y + 2f) + 38f);
 
-        if (ImGui.BeginChild("AnnouncementBar", new Vector2(0, menuBoxHeight), true, ImGuiWindowFlags.NoScrollbar))
+        if (ImGui.BeginChild("AnnouncementBar", new Vector2(0, announcementBarHeight), true, ImGuiWindowFlags.NoScrollbar))
         {
             ImGui.Columns(2, "AnnounceCols", false);
             ImGui.SetColumnWidth(0, textWidth);
@@ -332,7 +332,7 @@ public class MainWindow : Window, IDisposable
         ImGui.PushStyleVar(ImGuiStyleVar.WindowPadding, new Vector2(8, 8));
 
         float cardHeight = 265f;
-        string categoryText = recipe.Tags != null && recipe.Tags.Count > 0 ? string.Join(" ", recipe.Tags.Select(t => $"#{t}")) : string.Empty;
+        string tagText = recipe.Tags != null && recipe.Tags.Count > 0 ? string.Join(" ", recipe.Tags.Select(t => $"#{t}")) : string.Empty;
 
         if (ImGui.BeginChild($"Card_{recipe.Id}", new Vector2(cardWidth, cardHeight), true, ImGuiWindowFlags.NoScrollbar | ImGuiWindowFlags.NoScrollWithMouse))
         {
@@ -369,11 +369,11 @@ public class MainWindow : Window, IDisposable
             ImGui.Spacing();
             ImGui.Separator();
 
-            if (categoryText.Length > 0)
+            if (tagText.Length > 0)
             {
                 float wrapWidth = cardWidth - 16f;
                 float lineHeight = ImGui.GetTextLineHeight();
-                Vector2 textSize = ImGui.CalcTextSize(categoryText, false, wrapWidth);
+                Vector2 textSize = ImGui.CalcTextSize(tagText, false, wrapWidth);
                 // More than about two lines of tags would crowd the fixed-height card, so the text
                 // is drawn at 82% scale. The scale is put back to 1.0 right after drawing.
                 bool needsSmallFont = textSize.Y > (lineHeight * 2.1f);
@@ -384,7 +384,7 @@ public class MainWindow : Window, IDisposable
                 }
 
                 ImGui.PushTextWrapPos(wrapWidth);
-                ImGui.TextColored(ImGuiColors.HealerGreen, categoryText);
+                ImGui.TextColored(ImGuiColors.HealerGreen, tagText);
                 ImGui.PopTextWrapPos();
 
                 if (needsSmallFont)

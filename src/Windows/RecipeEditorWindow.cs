@@ -342,13 +342,13 @@ public class RecipeEditorWindow : Window, IDisposable
                     if (ImGui.InputText($"##Cmd_{i}", ref cmd, 300)) step.Command = cmd;
 
                     // 3. Delay
-                    bool isLockedMs = step.IsChained || step.UseSettingsDelay;
+                    bool isDelayLocked = step.IsChained || step.UseSettingsDelay;
                     // Chained steps and settings-delay steps both show the global
                     // ChainedStepDelaySeconds, and the input is disabled. The stored DelaySeconds
                     // is kept, so it comes back when both toggles are switched off.
-                    float activeDelay = isLockedMs ? configuration.ChainedStepDelaySeconds : step.DelaySeconds;
+                    float activeDelay = isDelayLocked ? configuration.ChainedStepDelaySeconds : step.DelaySeconds;
 
-                    if (isLockedMs)
+                    if (isDelayLocked)
                         ImGui.BeginDisabled();
 
                     // The global delay is converted to whole milliseconds for display. For
@@ -361,10 +361,10 @@ public class RecipeEditorWindow : Window, IDisposable
                                              step.UseSettingsDelay ? $"{globalMs}ms (settings)" : "%.1f s";
                     if (ImGui.InputFloat($"Wait (sec)##Delay_{i}", ref activeDelay, 0.5f, 1.0f, formatSpecifier))
                     {
-                        if (!isLockedMs)
+                        if (!isDelayLocked)
                             step.DelaySeconds = Math.Max(0.0f, activeDelay);
                     }
-                    if (isLockedMs)
+                    if (isDelayLocked)
                         ImGui.EndDisabled();
 
                     ImGui.EndGroup();
@@ -419,13 +419,13 @@ public class RecipeEditorWindow : Window, IDisposable
                         // The foreground draw list lets the buttons straddle the card border above
                         // the child clipping. Because of that, DrawStraddleButton does its own
                         // hit-testing instead of using ImGui items.
-                        var topGroupDrawList = ImGui.GetForegroundDrawList();
-                        if (DrawStraddleButton(topGroupDrawList, FontAwesomeIcon.Link.ToIconString(), chainTopBtnCenter, step.IsChained, chainActiveColor, chainTooltip))
+                        var foregroundDrawList = ImGui.GetForegroundDrawList();
+                        if (DrawStraddleButton(foregroundDrawList, FontAwesomeIcon.Link.ToIconString(), chainTopBtnCenter, step.IsChained, chainActiveColor, chainTooltip))
                         {
                             step.IsChained = !step.IsChained;
                         }
 
-                        if (DrawStraddleButton(topGroupDrawList, FontAwesomeIcon.Clock.ToIconString(), delayTopBtnCenter, step.UseSettingsDelay, delayActiveColor, delayTooltip))
+                        if (DrawStraddleButton(foregroundDrawList, FontAwesomeIcon.Clock.ToIconString(), delayTopBtnCenter, step.UseSettingsDelay, delayActiveColor, delayTooltip))
                         {
                             step.UseSettingsDelay = !step.UseSettingsDelay;
                         }
