@@ -103,7 +103,7 @@ public sealed class Plugin : IDalamudPlugin, IDisposable
         // The file dialog is drawn in its own Draw handler, outside WindowSystem, because it is
         // not a registered Window.
         PluginInterface.UiBuilder.Draw += DrawFileDialog;
-        PluginInterface.UiBuilder.OpenConfigUi += DrawConfigUI;
+        PluginInterface.UiBuilder.OpenConfigUi += ToggleConfigUI;
         PluginInterface.UiBuilder.OpenMainUi += ToggleMainUI;
     }
 
@@ -113,7 +113,7 @@ public sealed class Plugin : IDalamudPlugin, IDisposable
         // draw twice.
         PluginInterface.UiBuilder.Draw -= DrawFileDialog;
         PluginInterface.UiBuilder.Draw -= DrawUI;
-        PluginInterface.UiBuilder.OpenConfigUi -= DrawConfigUI;
+        PluginInterface.UiBuilder.OpenConfigUi -= ToggleConfigUI;
         PluginInterface.UiBuilder.OpenMainUi -= ToggleMainUI;
 
         // Windows leave the WindowSystem before they are disposed, so no Draw pass can reach a
@@ -158,7 +158,7 @@ public sealed class Plugin : IDalamudPlugin, IDisposable
 
     private void DrawFileDialog() => FileDialogManager.Draw();
 
-    private void DrawConfigUI() => ConfigWindow.IsOpen = !ConfigWindow.IsOpen;
+    private void ToggleConfigUI() => ConfigWindow.IsOpen = !ConfigWindow.IsOpen;
 
     private void ToggleMainUI() => MainWindow.IsOpen = !MainWindow.IsOpen;
 }

@@ -164,7 +164,7 @@ public class Configuration : IPluginConfiguration
 
     public void LoadDefaultRecipes()
     {
-        var rolanBerryFizzMacro = 
+        var rolanberryFizzMacro = 
 """
 /em grins.
 /yes motion <wait.3>
@@ -178,7 +178,7 @@ public class Configuration : IPluginConfiguration
 /trade <t>
 """;
 
-        var icebergPunchMacro = 
+        var iceberryPunchMacro = 
 """
 /em prepares a heavy crystal goblet packed with crushed Coerthas ice. <wait.4>
 /em pours a generous shot of barrel-aged Ishgardian brandy over the glistening ice. <wait.5>
@@ -215,7 +215,7 @@ public class Configuration : IPluginConfiguration
                 IconMode = 0,
                 GameIconId = 24405,
                 Tags = new List<string> { "Cocktail", "Sweet", "Fruity", "Cold" },
-                Steps = MacroParser.ParseMacroText(rolanBerryFizzMacro, 3.0f)
+                Steps = MacroParser.ParseMacroText(rolanberryFizzMacro, 3.0f)
             },
             new Recipe
             {
@@ -226,7 +226,7 @@ public class Configuration : IPluginConfiguration
                 IconMode = 0,
                 GameIconId = 24409,
                 Tags = new List<string> { "Cocktail", "Cold", "Strong" },
-                Steps = MacroParser.ParseMacroText(icebergPunchMacro, 3.0f)
+                Steps = MacroParser.ParseMacroText(iceberryPunchMacro, 3.0f)
             },
             new Recipe
             {
