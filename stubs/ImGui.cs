@@ -94,7 +94,6 @@ public enum ImGuiTableColumnFlags
 {
     None = 0,
     DefaultSort = 1 << 1,
-    WidthStretch = 1 << 3,
     WidthFixed = 1 << 4,
 }
 
